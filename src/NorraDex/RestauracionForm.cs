@@ -237,7 +237,7 @@ namespace NorraDex
                     {
                         try
                         {
-                            string fechaYHora = fileNameNoExt.Substring(9);
+                            string fechaYHora = fileNameNoExt.Substring(11);
                             string fechaStr = fechaYHora.Substring(0, 8);
                             string horaStr = fechaYHora.Substring(9, 6);
 
