@@ -82,11 +82,12 @@ public static class BackupLogic
                 // Si la fecha de creación es anterior a la fecha límite (más de 7 días), lo borramos.
                 if (fileDate < cutoffDate)
                 {
-                    File.Delete(filePath);
+                    // Un archivo bloqueado o de solo lectura se salta; la limpieza sigue con los demás.
+                    try { File.Delete(filePath); } catch (Exception) { }
                 }
             }
         }
-        catch (Exception) { } // Capturamos error si una limpieza falla (no es crítico para el backup actual)
+        catch (Exception) { } // Capturamos error si no se puede leer la carpeta (no es crítico para el backup actual)
     }
 
     /// <summary>
@@ -118,6 +119,9 @@ public static class BackupLogic
             
             // 1. Ejecuta la copia del .ixravel
             File.Copy(originalDbPath, bakFilePath, true);
+            // La copia conserva la fecha de modificación de la base de datos, y bajo Mono la fecha de
+            // creación se lee de ella: sin esto, una base sin cambios en 7 días perdería su backup nuevo.
+            File.SetLastWriteTime(bakFilePath, DateTime.Now);
 
             // 2. Crea el archivo .ver con el contenido de la versión
             File.WriteAllText(verFilePath, currentVersion);

@@ -9,7 +9,11 @@ namespace NorraDex
 {
     public class KeyVerificationForm : Form
     {
-        private const string CLAVE_MANAGER_HASH = "4987494EEE769E7F4CA73BAB5A1F5880";
+        // PBKDF2-SHA256 del hash MD5 de la clave, con sal propia: el programa no guarda el MD5 y
+        // cada intento fuera de línea cuesta todas las iteraciones.
+        private const string CLAVE_MANAGER_SALT = "B3A49006DD724FDD9A5A98F43FF1A513";
+        private const int CLAVE_MANAGER_ITERACIONES = 600000;
+        private const string CLAVE_MANAGER_HASH = "B1563F7C8D58BDACAC4CF79CCB09415030631E921ECAFC35151C65BCDD5D4201";
 
         private IContainer components;
         private Label lblTitle;
@@ -39,10 +43,18 @@ namespace NorraDex
             }
         }
 
+        private string CreatePbkdf2(string input)
+        {
+            using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(input, Encoding.UTF8.GetBytes(CLAVE_MANAGER_SALT), CLAVE_MANAGER_ITERACIONES, HashAlgorithmName.SHA256))
+            {
+                return BitConverter.ToString(pbkdf2.GetBytes(32)).Replace("-", "");
+            }
+        }
+
         private void btnVerificar_Click(object sender, EventArgs e)
         {
             string claveIngresada = txtClaveManager.Text.Trim();
-            string hashIngresado = CreateMD5(claveIngresada);
+            string hashIngresado = CreatePbkdf2(CreateMD5(claveIngresada));
 
             if (hashIngresado == CLAVE_MANAGER_HASH)
             {

@@ -46,6 +46,8 @@ namespace NorraDex.Tests
         public void AutoBackup_CopiesTheDatabaseWritesItsVersionAndDropsWeekOldBackups()
         {
             File.WriteAllText(Db, "ventas del día");
+            // A database left unchanged for over a week still gets a backup that the cleanup keeps.
+            File.SetLastWriteTime(Db, DateTime.Now.AddDays(-8));
             string[] old = { "IxravelPos_20000101_000000.bak", "IxravelPos_20000101_000000.ver" };
             string[] kept = { "IxravelPos_20000102_000000.bak", "IxravelPos_20000102_000000.ver", "IxravelPos_notas.txt" };
             foreach (string name in old.Concat(kept)) File.WriteAllText(Path.Combine(Backups, name), "x");
