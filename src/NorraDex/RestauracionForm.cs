@@ -233,7 +233,7 @@ namespace NorraDex
                     // The name is read by fixed offsets, so the length and prefix test keeps
                     // Substring from throwing on short or foreign names. Anything odd still falls
                     // through to the catch below.
-                    if (fileNameNoExt.Length >= 24 && fileNameNoExt.StartsWith("IxravelPos_"))
+                    if (fileNameNoExt.Length >= 26 && fileNameNoExt.StartsWith("IxravelPos_"))
                     {
                         try
                         {
