@@ -12,7 +12,6 @@ namespace NorraDex
     {
         private string _selectedBackupPath = string.Empty;
         
-        // Declaraciones de Controles (Completas)
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.Label lblWarning;
         private System.Windows.Forms.Button btnBuscar;
@@ -29,7 +28,6 @@ namespace NorraDex
             btnRestaurar.Enabled = false; 
         }
 
-        // INICIALIZACIÓN DE COMPONENTES (CRÍTICA)
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
