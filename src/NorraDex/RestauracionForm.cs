@@ -302,10 +302,10 @@ namespace NorraDex
                     // Overwrite is true, so an existing database file is replaced in one copy
                     // without a prior backup of it. A copy that fails partway lands in the
                     // IOException handler.
-                    string ixravelRootPath = BackupLogic.GetOriginalDatabasePath();
+                    string originalDbPath = BackupLogic.GetOriginalDatabasePath();
 
                     // Realizar la operación de copia forzosa (sobrescribe la DB actual).
-                    File.Copy(_selectedBackupPath, ixravelRootPath, true);
+                    File.Copy(_selectedBackupPath, originalDbPath, true);
 
                     MessageBox.Show("Restauración completada con éxito. El sistema IxravelPos se reiniciará para cargar los datos restaurados.",
                                     "Restauración Exitosa", MessageBoxButtons.OK, MessageBoxIcon.Information);
