@@ -31,9 +31,7 @@ public static class BackupLogic
         string commonAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
         
         // Ruta: C:\ProgramData\ElbeVan\IxravelPos\IxravelPos.ixravel
-        string fullPath = Path.Combine(commonAppDataPath, "ElbeVan", "IxravelPos", "IxravelPos.ixravel");
-
-        return fullPath;
+        return Path.Combine(commonAppDataPath, "ElbeVan", "IxravelPos", "IxravelPos.ixravel");
     }
     
     /// <summary>
